@@ -43,7 +43,7 @@ namespace Infralution.VirtualData.Installer
         /// Windows ODBC installer API, which returns false when the request fails; passing
         /// IntPtr.Zero as the parent means no setup dialog is shown.
         /// </summary>
-        [DllImport("ODBCCP32.dll")]
+        [DllImport("ODBCCP32.dll", CharSet = CharSet.Unicode)]
         private static extern bool SQLConfigDataSource(IntPtr parent, int request, string driver, string attributes);
 
         /// <summary>
@@ -285,7 +285,7 @@ namespace Infralution.VirtualData.Installer
                         // item is looked up.
                         while (!dte.Solution.IsOpen)
                         {
-                            Thread.Sleep(20);
+                            System.Threading.Thread.Sleep(20);
                         }
                         // A missing InstallForm.cs throws. The finally block then quits Visual
                         // Studio, and the outer catch shows the error box.
