@@ -6,10 +6,11 @@ using Xunit;
 namespace Infralution.VirtualData.Tests
 {
     /// <summary>
-    /// Points unixODBC at a folder of the tests' own (it reads ODBCSYSINI once per process, so
-    /// every test class is in this collection) and makes SQLite databases to test on.
+    /// Points unixODBC and Mono's registry at a folder of the tests' own (unixODBC reads
+    /// ODBCSYSINI once per process, so every test class is in this collection) and makes
+    /// SQLite databases to test on.
     /// </summary>
-    public class OdbcFixture
+    public class OdbcFixture : IDisposable
     {
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "vdo-tests-" + Guid.NewGuid().ToString("N"));
 
@@ -22,6 +23,12 @@ namespace Infralution.VirtualData.Tests
             File.WriteAllText(Path.Combine(Folder, "odbc.ini"), "");
             Environment.SetEnvironmentVariable("ODBCSYSINI", Folder);
             Environment.SetEnvironmentVariable("ODBCINI", Path.Combine(Folder, "user-odbc.ini"));
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(Folder, true);
         }
 
         /// <summary>A new SQLite database holding the given statements; returns its connection string.</summary>
