@@ -191,7 +191,7 @@ namespace ADODB
             for (int i = 0; i < reader.FieldCount; i++)
             {
                 _fields.Add(new Field(recordset, i, reader.GetName(i), TypeOf(reader.GetFieldType(i)),
-                    Convert.ToInt32(schema.Rows[i]["ColumnSize"])));
+                    schema.Rows[i]["ColumnSize"] as int? ?? 0));
             }
         }
 
