@@ -53,7 +53,7 @@ namespace ADODB
 
         public Recordset Execute(string commandText, out object recordsAffected, int options)
         {
-            using (OdbcCommand command = new OdbcCommand(commandText, _connection))
+            using (OdbcCommand command = CreateCommand(commandText))
             {
                 return Run(command, options, out recordsAffected);
             }
