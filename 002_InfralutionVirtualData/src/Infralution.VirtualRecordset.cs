@@ -878,6 +878,8 @@ namespace Infralution.VirtualData
             _sortDirection = direction;
             _sortField = property.Name;
             ResetCachedValues();
+            OnListChanged(
+                new ListChangedEventArgs(ListChangedType.Reset, 0));
         }
 
         PropertyDescriptor IBindingList.SortProperty
@@ -895,6 +897,8 @@ namespace Infralution.VirtualData
         {
             _sortField = null;
             ResetCachedValues();
+            OnListChanged(
+                new ListChangedEventArgs(ListChangedType.Reset, 0));
         }
 
         bool IBindingList.IsSorted
