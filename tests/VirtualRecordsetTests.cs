@@ -111,16 +111,16 @@ namespace Infralution.VirtualData.Tests
             Assert.Equal(new object[] { "O'HAR", "FRANK", "BONAP", "ALFKI" }, Ids(customers, "CustomerID"));
 
             IBindingList list = customers;
-            int resets = 0;
-            list.ListChanged += (sender, e) => { if (e.ListChangedType == ListChangedType.Reset) resets++; };
+            _changes.Clear();
             list.ApplySort(((ITypedList)customers).GetItemProperties(null)["Country"], ListSortDirection.Ascending);
+            Assert.Equal(ListChangedType.Reset, _changes.Single().ListChangedType);
             Assert.True(list.IsSorted);
             Assert.Equal("Country", list.SortProperty.Name);
             Assert.Equal(new object[] { "France", "Germany", "Germany", "Ireland" }, Ids(customers, "Country"));
-            Assert.Equal(1, resets);
 
+            _changes.Clear();
             list.RemoveSort();
-            Assert.Equal(2, resets);
+            Assert.Equal(ListChangedType.Reset, _changes.Single().ListChangedType);
             Assert.False(list.IsSorted);
             Assert.Null(list.SortProperty);
             Assert.Equal(4, customers.Count);
