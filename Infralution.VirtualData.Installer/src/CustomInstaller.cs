@@ -310,7 +310,7 @@ namespace Infralution.VirtualData.Installer
                     // holding only the current assembly's components.
                     virtualDataTab = toolboxTabs.Add(TOOLBOX_TAB_NAME);
                     virtualDataTab.Activate();
-                    ((ToolBoxTab)virtualDataTab).ToolBoxItems.Item(1).Select();
+                    virtualDataTab.ToolBoxItems.Item(1).Select();
 
                     // now add the current version's components
                     AddToolboxItems(virtualDataTab, typeof(VirtualConnection).Assembly);
