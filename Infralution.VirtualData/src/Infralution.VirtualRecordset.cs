@@ -55,7 +55,7 @@ namespace Infralution.VirtualData
         private string                  _queryString;
         private VirtualRecord _lastRecord;
 
-        private ListChangedEventHandler OnListChangedEvent;
+        private ListChangedEventHandler _listChanged;
 
         #endregion
 
@@ -70,11 +70,11 @@ namespace Infralution.VirtualData
         {
             add 
             {
-                OnListChangedEvent += value; 
+                _listChanged += value; 
             }
             remove
             {
-                OnListChangedEvent -= value; 
+                _listChanged -= value; 
             }
         }
         #endregion
@@ -754,9 +754,9 @@ namespace Infralution.VirtualData
         protected internal virtual void OnListChanged(ListChangedEventArgs e)
         {
             ResetCachedValues();
-            if (_suspendChangeNotificationCount <= 0 && OnListChangedEvent != null)
+            if (_suspendChangeNotificationCount <= 0 && _listChanged != null)
             {
-                this.OnListChangedEvent(this, e);
+                this._listChanged(this, e);
             }
         }
 
