@@ -387,14 +387,14 @@ namespace Infralution.VirtualData
             if (_primaryKey == null)
                 throw new InvalidOperationException("No PrimaryKey has been set for this Recordset");
 
-            String queryString = string.Format("{0} = {1}", _primaryKey, 
+            String criteria = string.Format("{0} = {1}", _primaryKey, 
                 GetPrimaryKeyString(primaryKeyValue));
 
             Recordset rs = GetRecordset(); 
             if (rs.RecordCount != 0)
             {
                 rs.MoveFirst();
-                rs.Find(queryString, 0, SearchDirectionEnum.adSearchForward, Missing.Value);
+                rs.Find(criteria, 0, SearchDirectionEnum.adSearchForward, Missing.Value);
             }
 
             if (!rs.EOF)
